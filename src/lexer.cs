@@ -179,7 +179,7 @@ namespace HTMLProcessorNET
 		public static void AddCharToLexer(Lexer lexer, uint c)
 		{
 			string ch = char.ConvertFromUtf32((int)c);
-			string buffer = lexer.lexbuf + ch;
+			string buffer = lexer.lexbuf.Substring(0, (int)lexer.lexsize) + ch;
 			lexer.lexbuf = buffer;
 			lexer.lexsize += (uint)ch.Length;
 		}
@@ -239,8 +239,9 @@ namespace HTMLProcessorNET
 
 		public static void AddStringToLexer(Lexer lexer, string str)
 		{
-			string buffer = lexer.lexbuf + str;
+			string buffer = lexer.lexbuf.Substring(0, (int)lexer.lexsize) + str;
 			lexer.lexbuf = buffer;
+			lexer.lexsize += (uint)str.Length;
 		}
 
 		public static Node GetToken(TidyDocImpl doc, uint mode)
@@ -308,9 +309,6 @@ namespace HTMLProcessorNET
 				switch (lexer.state)
 				{
 					case LexerState.LEX_CONTENT:
-						if (c == '\n')
-							c = 7;
-
 						// In IgnoreWhitespace mode, whitespace at the very start of a text run is
 						// dropped by shrinking lexsize again. No leading space token is created.
 						if (char.IsWhiteSpace((char)c) && mode == IgnoreWhitespace && lexer.lexsize == lexer.txtstart + 1)
@@ -348,6 +346,8 @@ namespace HTMLProcessorNET
 							if (mode == IgnoreWhitespace)
 								mode = MixedContent;
 							lexer.waswhite = false;
+							if (c == '&')
+								ParseEntity(doc, (int)mode);
 						}
 						break;
 
@@ -613,7 +613,7 @@ namespace HTMLProcessorNET
 							// can recognise "/>" and mark the element as empty.
 							if (c == '/')
 								streamio.UngetChar(c, doc.docIn);
-							attributes = ParseAttrs(doc, isempty);
+							attributes = ParseAttrs(doc, ref isempty);
 						}
 
 						if (isempty)
@@ -628,8 +628,6 @@ namespace HTMLProcessorNET
 						if (mode != Preformatted && ExpectsContent(lexer.token) || (clean.TagIsId(lexer.token, TidyTagId.TidyTag_BR) || clean.TagIsId(lexer.token, TidyTagId.TidyTag_HR)))
 						{
 							c = streamio.ReadChar(doc.docIn);
-							if (c == '\n')
-								c = 7;
 							if (c != '\n' && c != '\f')
 								streamio.UngetChar(c, doc.docIn);
 							lexer.waswhite = true;
@@ -657,13 +655,9 @@ namespace HTMLProcessorNET
 								{
 									c = streamio.ReadChar(doc.docIn);
 									// "-->" ends the comment; the two dashes are removed from the
-									// span. A comment that contained extra dashes before '>'
-									// yields null instead of a token.
+									// span.
 									if (c == '>')
 									{
-										if (badcomment != 0)
-											return null;
-
 										lexer.lexsize -= 2;
 										lexer.txtend = lexer.lexsize;
 										lexer.state = LexerState.LEX_CONTENT;
@@ -685,7 +679,7 @@ namespace HTMLProcessorNET
 									// comment is counted as malformed comment content.
 									badcomment++;
 									if (config.cfgBool(doc, TidyOptionId.TidyFixComments))
-										lexer.lexbuf.ToCharArray().SetValue('=', (long)(lexer.lexsize - 2));
+										lexer.lexbuf = lexer.lexbuf.Remove((int)lexer.lexsize - 2, 1).Insert((int)lexer.lexsize - 2, "=");
 
 									if (c != '-')
 										break;
@@ -693,7 +687,7 @@ namespace HTMLProcessorNET
 									AddCharToLexer(lexer, c);
 								}
 
-								lexer.lexbuf.ToCharArray().SetValue('=', (long)(lexer.lexsize - 1));
+								ChangeChar(lexer, '=');
 								AddCharToLexer(lexer, c);
 							}
 						}
@@ -720,7 +714,7 @@ namespace HTMLProcessorNET
 						// XML declaration.
 						if (lexer.lexsize - lexer.txtstart == 3)
 						{
-							string php = string.Concat(lexer.lexbuf, lexer.txtstart);
+							string php = lexer.lexbuf.Substring((int)lexer.txtstart, 3);
 							if (php.Equals("php"))
 							{
 								lexer.state = LexerState.LEX_PHP;
@@ -730,7 +724,7 @@ namespace HTMLProcessorNET
 
 						if (lexer.lexsize - lexer.txtstart == 4)
 						{
-							string xml = string.Concat(lexer.lexbuf, lexer.txtstart);
+							string xml = lexer.lexbuf.Substring((int)lexer.txtstart, 3);
 							if (xml.Equals("xml") && char.IsWhiteSpace(lexer.lexbuf[(int)lexer.txtstart + 3]))
 							{
 								lexer.state = LexerState.LEX_XMLDECL;
@@ -777,7 +771,7 @@ namespace HTMLProcessorNET
 								lexer.txtend = lexer.lexsize;
 								lexer.token = NewToken(doc, NodeType.ProcInsTag);
 								lexer.token.closed = closed;
-								lexer.token.element = lexer.lexbuf[(int)(lexer.txtstart - i)].ToString();
+								lexer.token.element = lexer.lexbuf.Substring((int)(lexer.txtstart - i), (int)i);
 							}
 							else
 							{
@@ -805,6 +799,7 @@ namespace HTMLProcessorNET
 							{
 								lexer.lexsize--;
 								lexer.txtend = lexer.lexsize;
+								lexer.state = LexerState.LEX_CONTENT;
 								lexer.waswhite = false;
 								return lexer.token = NewToken(doc, NodeType.AspTag);
 							}
@@ -863,7 +858,7 @@ namespace HTMLProcessorNET
 								int delim = 0;
 								isempty = false;
 								streamio.UngetChar(c, doc.docIn);
-								string name = ParseAttribute(doc, ref isempty, asp, php);
+								string name = ParseAttribute(doc, ref isempty, ref asp, ref php);
 								// A missing attribute name ends the declaration early with the
 								// attributes gathered so far.
 								if (name == null)
@@ -879,7 +874,7 @@ namespace HTMLProcessorNET
 
 								av = new AttVal();
 								av.attribute = name;
-								av.value = ParseValue(doc, name, true, ref isempty, delim);
+								av.value = ParseValue(doc, name, true, ref isempty, ref delim);
 								av.delim = delim;
 								av.dict = attrs.FindAttribute(doc, av);
 								AddAttrToList(ref attributes, av);
@@ -906,11 +901,11 @@ namespace HTMLProcessorNET
 					case LexerState.LEX_SECTION:
 						if (c == '[')
 						{
-							string section = string.Concat(lexer.lexbuf, lexer.txtstart);
+							string section = lexer.lexbuf.Substring((int)lexer.txtstart, (int)(lexer.lexsize - lexer.txtstart));
 							// Only a section whose header is six characters long and ends in '['
 							// is read as CDATA. The six header characters are then removed from
 							// the span.
-							if (lexer.lexsize == lexer.txtstart + 6 && section.Equals("16["))
+							if (lexer.lexsize == lexer.txtstart + 6 && section.Equals("CDATA["))
 							{
 								lexer.state = LexerState.LEX_CDATA;
 								lexer.lexsize -= 6;
@@ -1099,9 +1094,9 @@ namespace HTMLProcessorNET
 					if (!char.IsLetter((char)c))
 					{
 						string containerName = container.element.ToLower();
-						string tagText = string.Concat(lexer.lexbuf, start);
+						string tagText = lexer.lexbuf.Substring((int)start, (int)(lexer.lexsize - start - 1));
 						string tagName = tagText.ToLower();
-						matches = containerName.Contains(tagName);
+						matches = containerName.Equals(tagName);
 						if (matches)
 							nested++;
 						state = 1;
@@ -1110,7 +1105,7 @@ namespace HTMLProcessorNET
 				else if (state == 3 && !char.IsLetter((char)c))
 				{
 					string containerName = container.element.ToLower();
-					string tagText = string.Concat(lexer.lexbuf, start);
+					string tagText = lexer.lexbuf.Substring((int)start, (int)(lexer.lexsize - start - 1));
 					string tagName = tagText.ToLower();
 					matches = containerName.Equals(tagName);
 
@@ -1144,9 +1139,7 @@ namespace HTMLProcessorNET
 
 					if (lexer.lexbuf[(int)start - 2] != '\\' && parser.IsJavaScript(container))
 					{
-						for (i = lexer.lexsize; i > start - 1; i--)
-							lexer.lexbuf.ToCharArray().SetValue(lexer.lexbuf[(int)i - 1], (int)i);
-						lexer.lexbuf.ToCharArray().SetValue('\\', (int)start - 1);
+						lexer.lexbuf = lexer.lexbuf.Insert((int)start - 1, "\\");
 						lexer.lexsize++;
 					}
 
@@ -1166,7 +1159,7 @@ namespace HTMLProcessorNET
 		public static void ChangeChar(Lexer lexer, char c)
 		{
 			if (lexer.lexsize > 0)
-				lexer.lexbuf.ToCharArray().SetValue(c, (int)lexer.lexsize - 1);
+				lexer.lexbuf = lexer.lexbuf.Remove((int)lexer.lexsize - 1, 1).Insert((int)lexer.lexsize - 1, c.ToString());
 		}
 
 		public static Node TextToken(Lexer lexer)
@@ -1188,7 +1181,7 @@ namespace HTMLProcessorNET
 			bool xml = config.cfgBool(doc, TidyOptionId.TidyXmlTags);
 
 			if (!xml && char.IsUpper((char)c))
-				lexer.lexbuf.ToCharArray().SetValue(char.ToLower((char)c), (long)lexer.txtstart);
+				lexer.lexbuf = lexer.lexbuf.Remove((int)lexer.txtstart, 1).Insert((int)lexer.txtstart, char.ToLower((char)c).ToString());
 
 			while ((c = streamio.ReadChar(doc.docIn)) != intVERS_UNKNOWN)
 			{
@@ -1210,7 +1203,7 @@ namespace HTMLProcessorNET
 			Lexer lexer = doc.lexer;
 			Node node = NewNode(lexer);
 			node.type = type;
-			string name = string.Concat(lexer.lexbuf, lexer.txtstart);
+			string name = lexer.lexbuf.Substring((int)lexer.txtstart, (int)(lexer.txtend - lexer.txtstart));
 			node.element = name.Clone() as string;
 			node.start = lexer.txtstart;
 			node.end = lexer.txtstart;
@@ -1225,7 +1218,7 @@ namespace HTMLProcessorNET
 		/// Collects attributes until the tag ends. ASP and PHP blocks inside a tag become attribute
 		/// entries with no name. Attributes with invalid names are parsed and then dropped.
 		/// </summary>
-		public static AttVal ParseAttrs(TidyDocImpl doc, bool isempty)
+		public static AttVal ParseAttrs(TidyDocImpl doc, ref bool isempty)
 		{
 			AttVal av, list;
 			string value;
@@ -1236,7 +1229,7 @@ namespace HTMLProcessorNET
 
 			while (!EndOfInput(doc))
 			{
-				string attribute = ParseAttribute(doc, ref isempty, asp, php);
+				string attribute = ParseAttribute(doc, ref isempty, ref asp, ref php);
 				if (attribute == null)
 				{
 					if (asp != null)
@@ -1257,7 +1250,7 @@ namespace HTMLProcessorNET
 				}
 				else
 				{
-					value = ParseValue(doc, attribute, false, ref isempty, delim);
+					value = ParseValue(doc, attribute, false, ref isempty, ref delim);
 
 					if (IsValidAttrName(attribute) || config.cfgBool(doc, TidyOptionId.TidyXmlTags) && attrs.IsValidXMLID(attribute))
 					{
@@ -1308,8 +1301,8 @@ namespace HTMLProcessorNET
 		}
 
 		/// <summary>
-		/// Parses a doctype from its name to '&gt;'. The first quoted string becomes PUBLIC and any
-		/// later one SYSTEM. A bracketed internal subset becomes a child text node. Returns null at
+		/// Parses a doctype from its name to '&gt;'. After the keyword PUBLIC the first quoted string
+		/// becomes PUBLIC and any later one SYSTEM; after SYSTEM it becomes SYSTEM. A bracketed internal subset becomes a child text node. Returns null at
 		/// end of input or when the name is not a valid XML name.
 		/// </summary>
 		public static Node ParseDocTypeDecl(TidyDocImpl doc)
@@ -1404,6 +1397,7 @@ namespace HTMLProcessorNET
 								lexer.lexsize--;
 								streamio.UngetChar(c, doc.docIn);
 							}
+							hasfpi = char.ToUpper(lexer.lexbuf[start]) == 'P';
 							state = ParseDocTypeDeclState.DT_INTERMEDIATE;
 						}
 						break;
@@ -1442,7 +1436,7 @@ namespace HTMLProcessorNET
 		/// "/&gt;" (which sets isempty), at '&lt;' or at end of input. Outside XML mode the name is
 		/// lower-cased.
 		/// </summary>
-		public static string ParseAttribute(TidyDocImpl doc, ref bool isempty, Node asp, Node php)
+		public static string ParseAttribute(TidyDocImpl doc, ref bool isempty, ref Node asp, ref Node php)
 		{
 			Lexer lexer = doc.lexer;
 			int start;
@@ -1562,7 +1556,7 @@ namespace HTMLProcessorNET
 		/// values end at the matching quote; unquoted values end at whitespace, '&gt;', '&lt;' or
 		/// "/&gt;". Entities are decoded in place.
 		/// </summary>
-		public static string ParseValue(TidyDocImpl doc, string name, bool foldCase, ref bool isempty, int pdelim)
+		public static string ParseValue(TidyDocImpl doc, string name, bool foldCase, ref bool isempty, ref int pdelim)
 		{
 			Lexer lexer = doc.lexer;
 			int len = 0;
@@ -1756,7 +1750,7 @@ namespace HTMLProcessorNET
 					while (char.IsWhiteSpace(lexer.lexbuf[start + len - 1]))
 						len--;
 
-					while (char.IsWhiteSpace(lexer.lexbuf[start]) && start < len)
+					while (len > 0 && char.IsWhiteSpace(lexer.lexbuf[start]))
 					{
 						start++;
 						len--;
@@ -1788,12 +1782,12 @@ namespace HTMLProcessorNET
 		}
 
 		/// <summary>
-		/// Only bit 2 of the character code is tested here.
+		/// HTML names are ASCII letters, digits, '-', '.', '_' and ':'.
 		/// </summary>
 		public static bool IsNamechar(uint c)
 		{
 			uint map = c;
-			return (map & 4u) != 0;
+			return map < 128 && char.IsLetterOrDigit((char)map) || map == '-' || map == '.' || map == '_' || map == ':';
 		}
 
 		private static readonly uint[] xmlBaseChars =
@@ -2262,15 +2256,15 @@ namespace HTMLProcessorNET
 		}
 
 		/// <summary>
-		/// Chooses the XHTML doctype and records it in versionEmitted. dtmode is fixed to Auto
-		/// here, so only the Auto branch runs. Returns true only when an XHTML 1.1 or Basic doctype
-		/// declared in the input is kept.
+		/// Chooses the XHTML doctype by the TidyDoctypeMode option and records it in
+		/// versionEmitted. Returns true when the doctype is omitted, and when an XHTML 1.1 or Basic
+		/// doctype declared in the input is kept.
 		/// </summary>
 		public static bool SetXHTMLDocType(TidyDocImpl doc)
 		{
 			Lexer lexer = doc.lexer;
 			Node doctype = FindDocType(doc);
-			TidyDoctypeModes dtmode = TidyDoctypeModes.TidyDoctypeAuto;
+			TidyDoctypeModes dtmode = (TidyDoctypeModes)(int)config.cfgGet(doc, TidyOptionId.TidyDoctypeMode);
 			string pub = "html PUBLIC";
 			string sys = "SYSTEM";
 
