@@ -947,6 +947,7 @@ namespace HTMLProcessorNET
 								if (c != '>')
 								{
 									streamio.UngetChar(c, doc.docIn);
+									streamio.UngetChar(']', doc.docIn);
 								}
 								else
 								{
