@@ -13,11 +13,6 @@ namespace HTMLProcessorNET
 		/// </summary>
 		public static int ReplacementCharEncoding = 7;
 
-		static streamio()
-		{
-			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-		}
-
 		/// <summary>
 		/// Returns the next code point, or lexer.intVERS_UNKNOWN at the end without moving past it.
 		/// </summary>
@@ -65,14 +60,15 @@ namespace HTMLProcessorNET
 
 		/// <summary>
 		/// The code point of byte c, from 128 to 159, in the code page; 0 for other bytes and for
-		/// bytes the code page leaves undefined.
+		/// bytes the code page leaves undefined, which decode to the control character of their
+		/// own number.
 		/// </summary>
 		private static uint DecodeByte(int codePage, uint c)
 		{
 			if (c < 128 || c > 159)
 				return 0;
-			Encoding encoding = Encoding.GetEncoding(codePage, EncoderFallback.ReplacementFallback, new DecoderReplacementFallback("\0"));
-			return encoding.GetString(new byte[] { (byte)c })[0];
+			uint decoded = CodePagesEncodingProvider.Instance.GetEncoding(codePage).GetString(new byte[] { (byte)c })[0];
+			return decoded == c ? 0 : decoded;
 		}
 	}
 }

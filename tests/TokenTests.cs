@@ -86,12 +86,11 @@ public class TokenTests
 		Assert.Equal(new[] { "TextNode 'a<b AB \u2013 &bogus; &amp; \u00e9 &hellip x&#xD800;y &#'" },
 			Lex.Tokens("a&lt;b &#65;&#x42; &#150; &bogus; &amp &eacute &hellip x&#xD800;y &#"));
 		Assert.Equal(new[] { "StartTag a title='x &amp; y z'" }, Lex.Tokens("<a title='x &amp; y&#10;z'>"));
+		Assert.Equal(new[] { "TextNode 'ab'" }, Lex.Tokens("a&#129;b"));
 		try
 		{
 			streamio.ReplacementCharEncoding = 6;
 			Assert.Equal(new[] { "TextNode '\u00e0'" }, Lex.Tokens("&#136;"));
-			streamio.ReplacementCharEncoding = 0;
-			Assert.Equal(new[] { "TextNode 'ab'" }, Lex.Tokens("a&#136;b"));
 		}
 		finally
 		{
