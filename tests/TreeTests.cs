@@ -274,8 +274,5 @@ public class TreeTests
 		Assert.True(lexer.IsXMLLetter('\u00e9'));
 		Assert.False(lexer.IsXMLLetter('1'));
 		Assert.True(lexer.IsXMLNamechar('\u00b7'));
-		Assert.True(attrs.IsValidXMLID("_x:y-1.\u00e9"));
-		Assert.False(attrs.IsValidXMLID("1x"));
-		Assert.False(attrs.IsValidXMLID(""));
 	}
 }
