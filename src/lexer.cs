@@ -1303,8 +1303,9 @@ namespace HTMLProcessorNET
 
 		/// <summary>
 		/// Parses a doctype from its name to '&gt;'. After the keyword PUBLIC the first quoted string
-		/// becomes PUBLIC and any later one SYSTEM; after SYSTEM it becomes SYSTEM. A bracketed internal subset becomes a child text node. Returns null at
-		/// end of input or when the name is not a valid XML name.
+		/// becomes PUBLIC and any later one SYSTEM; after SYSTEM it becomes SYSTEM. A bracketed
+		/// internal subset becomes a child text node. Returns null at end of input or when the name
+		/// is not a valid XML name.
 		/// </summary>
 		public static Node ParseDocTypeDecl(TidyDocImpl doc)
 		{
