@@ -49,7 +49,7 @@ namespace HTMLProcessorNET
 		}
 
 		/// <summary>
-		/// Removes the top entry of the inline stack.
+		/// Removes the top entry of the inline stack. The node closed with it is not looked at.
 		/// </summary>
 		public static void PopInline(TidyDocImpl doc, Node node)
 		{
