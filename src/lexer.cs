@@ -2267,7 +2267,7 @@ namespace HTMLProcessorNET
 			Lexer lexer = doc.lexer;
 			Node doctype = FindDocType(doc);
 			TidyDoctypeModes dtmode = (TidyDoctypeModes)(int)config.cfgGet(doc, TidyOptionId.TidyDoctypeMode);
-			string pub = "html PUBLIC";
+			string pub = "PUBLIC";
 			string sys = "SYSTEM";
 
 			lexer.versionEmitted = X10T;
@@ -2472,7 +2472,7 @@ namespace HTMLProcessorNET
 			else
 				doctype = NewDocTypeNode(doc);
 
-			attrs.RepairAttrValue(doc, doctype, "html PUBLIC", GetFPIFromVers(guessed));
+			attrs.RepairAttrValue(doc, doctype, "PUBLIC", GetFPIFromVers(guessed));
 
 			// A system identifier is written only if the original doctype had one.
 			if (hadSI)

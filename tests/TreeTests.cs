@@ -144,21 +144,21 @@ public class TreeTests
 	{
 		TidyDocImpl doc = XhtmlDoc(TidyDoctypeModes.TidyDoctypeAuto);
 		Assert.True(lexer.FixDocType(doc));
-		Assert.Equal("html PUBLIC=-//W3C//DTD HTML 3.2//EN", Attrs(lexer.FindDocType(doc)));
+		Assert.Equal("PUBLIC=-//W3C//DTD HTML 3.2//EN", Attrs(lexer.FindDocType(doc)));
 		Assert.Equal(lexer.HT32, doc.lexer.versionEmitted);
 
-		doc = Lex.Doc("<!DOCTYPE HTML SYSTEM \"x.dtd\"><html>");
+		doc = Lex.Doc("<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.01//EN\" \"x.dtd\"><html>");
 		parser.InsertNodeAtEnd(doc.root, lexer.GetToken(doc, lexer.MixedContent));
 		parser.InsertNodeAtEnd(doc.root, lexer.GetToken(doc, lexer.MixedContent));
 		Assert.True(lexer.FixDocType(doc));
 		Assert.Equal("html", lexer.FindDocType(doc).element);
-		Assert.Equal("SYSTEM=|html PUBLIC=-//W3C//DTD HTML 3.2//EN", Attrs(lexer.FindDocType(doc)));
+		Assert.Equal("PUBLIC=-//W3C//DTD HTML 3.2//EN|SYSTEM=", Attrs(lexer.FindDocType(doc)));
 	}
 
 	[Fact]
 	public void SetXHTMLDocTypeFollowsTheDoctypeMode()
 	{
-		string pub = "html PUBLIC=", sys = "|SYSTEM=";
+		string pub = "PUBLIC=", sys = "|SYSTEM=";
 		TidyDocImpl doc = XhtmlDoc(TidyDoctypeModes.TidyDoctypeStrict);
 		Assert.False(lexer.SetXHTMLDocType(doc));
 		Assert.Equal(pub + lexer.GetFPIFromVers(lexer.X10S) + sys + lexer.GetSIFromVers(lexer.X10S), Attrs(lexer.FindDocType(doc)));
