@@ -2329,7 +2329,7 @@ namespace HTMLProcessorNET
 					{
 						if ((lexer.versions & XB10) != 0 && lexer.doctype == XB10)
 						{
-							if (attrs.GetAttrByName(doctype, sys) != null)
+							if (attrs.GetAttrByName(doctype, sys) == null)
 								attrs.RepairAttrValue(doc, doctype, sys, GetSIFromVers(XB10));
 							lexer.versionEmitted = XB10;
 							return true;
