@@ -754,18 +754,18 @@ namespace HTMLProcessorNET
 							lexer.lexsize--;
 							if (lexer.lexsize != 0)
 							{
+								// A '?' just before '>' marks the instruction as closed and is not
+								// part of its text.
+								bool closed = lexer.lexbuf[(int)lexer.lexsize - 1] == '?';
+								if (closed)
+									lexer.lexsize--;
+
 								// The leading run of non-white characters is the target name.
 								// txtstart moves past it so that the token text holds only the
 								// data part.
 								uint i = 0;
 								while (i < lexer.lexsize - lexer.txtstart && !char.IsWhiteSpace(lexer.lexbuf[(int)(i + lexer.txtstart)]))
 									i++;
-
-								// A '?' just before '>' marks the instruction as closed and is not
-								// part of its text.
-								bool closed = lexer.lexbuf[(int)lexer.lexsize - 1] == '?';
-								if (closed)
-									lexer.lexsize--;
 
 								lexer.txtstart += i;
 								lexer.txtend = lexer.lexsize;
