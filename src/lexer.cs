@@ -175,9 +175,12 @@ namespace HTMLProcessorNET
 
 		/// <summary>
 		/// Code points above U+FFFF take two UTF-16 units, so lexsize advances by 2 for them.
+		/// The end-of-input marker is not a character and adds nothing.
 		/// </summary>
 		public static void AddCharToLexer(Lexer lexer, uint c)
 		{
+			if (c == intVERS_UNKNOWN)
+				return;
 			string ch = char.ConvertFromUtf32((int)c);
 			string buffer = lexer.lexbuf.Substring(0, (int)lexer.lexsize) + ch;
 			lexer.lexbuf = buffer;

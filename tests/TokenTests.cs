@@ -123,6 +123,7 @@ public class TokenTests
 		Assert.Equal(new[] { "CommentTag ' a -= b '", "TextNode 'after'" }, Lex.Tokens("<!-- a -- b -->after"));
 		Assert.Equal(new[] { "CommentTag ' a == b '" }, Lex.Tokens("<!-- a -- b -->", lexer.MixedContent, TidyOptionId.TidyFixComments));
 		Assert.Equal(new[] { "CommentTag ' open'" }, Lex.Tokens("<!-- open"));
+		Assert.Equal(new[] { "CommentTag ' open -'" }, Lex.Tokens("<!-- open -"));
 		Assert.Equal(new[] { "null", "TextNode 'x'" }, Lex.Tokens("<!DOCTYPE 1bad>x"));
 	}
 }
