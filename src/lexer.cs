@@ -755,7 +755,7 @@ namespace HTMLProcessorNET
 						if (c == '>')
 						{
 							lexer.lexsize--;
-							if (lexer.lexsize != 0)
+							if (lexer.lexsize != lexer.txtstart)
 							{
 								// A '?' just before '>' marks the instruction as closed and is not
 								// part of its text.

@@ -57,8 +57,8 @@ public class TokenTests
 	[Fact]
 	public void ProcessingInstructionsAndXmlDeclaration()
 	{
-		Assert.Equal(new[] { "XmlDecl version=1.0 encoding='utf-8'", "ProcInsTag xml-stylesheet ' href=\"s.css\"'", "ProcInsTag pi ' a'", "ProcInsTag pi" },
-			Lex.Tokens("<?xml version=\"1.0\" encoding='utf-8'?><?xml-stylesheet href=\"s.css\"?><?pi a><?pi?>"));
+		Assert.Equal(new[] { "XmlDecl version=1.0 encoding='utf-8'", "ProcInsTag xml-stylesheet ' href=\"s.css\"'", "ProcInsTag pi ' a'", "ProcInsTag pi", "TextNode '?'", "ProcInsTag" },
+			Lex.Tokens("<?xml version=\"1.0\" encoding='utf-8'?><?xml-stylesheet href=\"s.css\"?><?pi a><?pi?>?<?>"));
 		Assert.Equal(new[] { "ProcInsTag pi ' a>b'", "TextNode 'c'" }, Lex.Tokens("<?pi a>b?>c", lexer.MixedContent, TidyOptionId.TidyXmlPIs));
 	}
 
