@@ -38,7 +38,7 @@ namespace HTMLProcessorNET
 
 			InlineEntry entry = lexer.insert;
 			node = HTMLProcessorNET.lexer.NewToken(doc, NodeType.StartTag);
-			node.implicitt = true;
+			node.isImplicit = true;
 			node.element = entry.element;
 			node.tag = entry.tag;
 			node.attributes = DupAttrs(doc, entry.attributes);

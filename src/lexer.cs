@@ -197,7 +197,7 @@ namespace HTMLProcessorNET
 			Node node = NewNode(lexer);
 			Dict dict = tags.LookupTagDef(id);
 			node.type = NodeType.StartTag;
-			node.implicitt = true;
+			node.isImplicit = true;
 			node.element = dict.name.Clone() as string;
 			node.tag = dict;
 			node.start = lexer.txtstart;
@@ -216,7 +216,7 @@ namespace HTMLProcessorNET
 				node.parent = element.parent;
 				node.type = element.type;
 				node.closed = element.closed;
-				node.implicitt = element.implicitt;
+				node.isImplicit = element.isImplicit;
 				node.tag = element.tag;
 				node.element = element.element.Clone() as string;
 				node.attributes = istack.DupAttrs(doc, element.attributes);

@@ -60,7 +60,7 @@ namespace HTMLProcessorNET
 		public uint line;
 		public uint column;
 		public bool closed;
-		public bool implicitt;
+		public bool isImplicit;
 		public bool linebreak;
 		public bool specialCloseTag;
 	}

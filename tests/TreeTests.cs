@@ -45,7 +45,7 @@ public class TreeTests
 
 		Node meta = lexer.InferredTag(doc, TidyTagId.TidyTag_META);
 		Assert.Equal("StartTag meta", Lex.Show(doc, meta));
-		Assert.True(meta.implicitt);
+		Assert.True(meta.isImplicit);
 
 		Node clone = lexer.CloneNode(doc, b);
 		Assert.Equal("StartTag b class=x", Lex.Show(doc, clone));
@@ -253,7 +253,7 @@ public class TreeTests
 		doc.lexer.insert = doc.lexer.istack[0];
 
 		Node again = lexer.GetToken(doc, lexer.MixedContent);
-		Assert.True(again.implicitt);
+		Assert.True(again.isImplicit);
 		Assert.NotSame(b.attributes, again.attributes);
 		Assert.Equal("StartTag b class=x", Lex.Show(doc, again));
 		Assert.Equal("StartTag i", Lex.Show(doc, lexer.GetToken(doc, lexer.MixedContent)));
