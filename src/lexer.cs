@@ -182,8 +182,7 @@ namespace HTMLProcessorNET
 			if (c == intVERS_UNKNOWN)
 				return;
 			string ch = char.ConvertFromUtf32((int)c);
-			string buffer = lexer.lexbuf.Substring(0, (int)lexer.lexsize) + ch;
-			lexer.lexbuf = buffer;
+			lexer.lexbuf = lexer.lexbuf.Substring(0, (int)lexer.lexsize) + ch;
 			lexer.lexsize += (uint)ch.Length;
 		}
 
@@ -198,7 +197,7 @@ namespace HTMLProcessorNET
 			Dict dict = tags.LookupTagDef(id);
 			node.type = NodeType.StartTag;
 			node.isImplicit = true;
-			node.element = dict.name.Clone() as string;
+			node.element = dict.name;
 			node.tag = dict;
 			node.start = lexer.txtstart;
 			node.end = lexer.txtend;
@@ -242,8 +241,7 @@ namespace HTMLProcessorNET
 
 		public static void AddStringToLexer(Lexer lexer, string str)
 		{
-			string buffer = lexer.lexbuf.Substring(0, (int)lexer.lexsize) + str;
-			lexer.lexbuf = buffer;
+			lexer.lexbuf = lexer.lexbuf.Substring(0, (int)lexer.lexsize) + str;
 			lexer.lexsize += (uint)str.Length;
 		}
 
@@ -1207,8 +1205,7 @@ namespace HTMLProcessorNET
 			Lexer lexer = doc.lexer;
 			Node node = NewNode(lexer);
 			node.type = type;
-			string name = lexer.lexbuf.Substring((int)lexer.txtstart, (int)(lexer.txtend - lexer.txtstart));
-			node.element = name.Clone() as string;
+			node.element = lexer.lexbuf.Substring((int)lexer.txtstart, (int)(lexer.txtend - lexer.txtstart));
 			node.start = lexer.txtstart;
 			node.end = lexer.txtstart;
 
@@ -1381,8 +1378,7 @@ namespace HTMLProcessorNET
 					case ParseDocTypeDeclState.DT_DOCTYPENAME:
 						if (char.IsWhiteSpace((char)c) || c == '>' || c == '[')
 						{
-							string name = lexer.lexbuf.Substring(start, lexer.lexbuf.Length - start - 1);
-							node.element = name.Clone() as string;
+							node.element = lexer.lexbuf.Substring(start, lexer.lexbuf.Length - start - 1);
 							// '>' or '[' ends the name and is pushed back, so DT_INTERMEDIATE
 							// handles it next.
 							if (c == '>' || c == '[')
@@ -1545,8 +1541,7 @@ namespace HTMLProcessorNET
 			len = (int)lexer.lexsize - start;
 			if (len > 0)
 			{
-				string name = lexer.lexbuf.Substring(start, len);
-				attr = name.Clone() as string;
+				attr = lexer.lexbuf.Substring(start, len);
 			}
 			else
 			{
@@ -1616,7 +1611,7 @@ namespace HTMLProcessorNET
 					len = (int)lexer.lexsize - start;
 					lexer.lexsize = (uint)start;
 					if (len > 0)
-						return lexer.lexbuf.Substring(start, len).Clone() as string;
+						return lexer.lexbuf.Substring(start, len);
 					return null;
 				}
 				streamio.UngetChar(c, doc.docIn);
@@ -1791,8 +1786,7 @@ namespace HTMLProcessorNET
 		/// </summary>
 		public static bool IsNamechar(uint c)
 		{
-			uint map = c;
-			return map < 128 && char.IsLetterOrDigit((char)map) || map == '-' || map == '.' || map == '_' || map == ':';
+			return c < 128 && char.IsLetterOrDigit((char)c) || c == '-' || c == '.' || c == '_' || c == ':';
 		}
 
 		private static readonly uint[] xmlBaseChars =
