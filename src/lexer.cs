@@ -2263,7 +2263,7 @@ namespace HTMLProcessorNET
 		{
 			Lexer lexer = doc.lexer;
 			Node doctype = FindDocType(doc);
-			TidyDoctypeModes dtmode = (TidyDoctypeModes)(int)config.cfgGet(doc, TidyOptionId.TidyDoctypeMode);
+			TidyDoctypeModes dtmode = (TidyDoctypeModes)config.cfgGet(doc, TidyOptionId.TidyDoctypeMode);
 			string pub = "PUBLIC";
 			string sys = "SYSTEM";
 
@@ -2412,7 +2412,7 @@ namespace HTMLProcessorNET
 			uint score = 0;
 			uint vers = doc.lexer.versions;
 			uint dtver = doc.lexer.doctype;
-			TidyDoctypeModes dtmode = (TidyDoctypeModes)(int)config.cfgGet(doc, TidyOptionId.TidyDoctypeMode);
+			TidyDoctypeModes dtmode = (TidyDoctypeModes)config.cfgGet(doc, TidyOptionId.TidyDoctypeMode);
 			bool xhtml = (config.cfgBool(doc, TidyOptionId.TidyXmlOut) || doc.lexer.isvoyager) && !config.cfgBool(doc, TidyOptionId.TidyHtmlOut);
 			bool html4 = dtmode == TidyDoctypeModes.TidyDoctypeStrict || dtmode == TidyDoctypeModes.TidyDoctypeLoose || (VERS_FROM40 & dtver) != 0;
 
@@ -2561,7 +2561,7 @@ namespace HTMLProcessorNET
 
 			// An encoding attribute is added unless the output encoding setting is 4 or has no
 			// name.
-			if (encoding == null && (int)config.cfgGet(doc, TidyOptionId.TidyOutCharEncoding) != 4)
+			if (encoding == null && config.cfgGet(doc, TidyOptionId.TidyOutCharEncoding) != 4)
 			{
 				string enc = streamio.GetEncodingNameFromTidyId((uint)config.cfgGet(doc, TidyOptionId.TidyOutCharEncoding));
 				if (enc != null)
