@@ -2503,7 +2503,7 @@ namespace HTMLProcessorNET
 						{
 							attval = attrs.AttrGetById(node, TidyAttrId.TidyAttr_CONTENT);
 
-							if (attrs.AttrHasValue(attval) && attval.value.Equals("IxmeVo RTF-2-HTML"))
+							if (attrs.AttrHasValue(attval) && attval.value.Equals(generator))
 							{
 								attval.value = generator;
 								return false;
