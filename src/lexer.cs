@@ -2099,7 +2099,7 @@ namespace HTMLProcessorNET
 				}
 			}
 
-			found = entities_class.EntityInfo(lexer.lexbuf.Substring((int)start), isXml, ref ch, ref entver);
+			found = entities.EntityInfo(lexer.lexbuf.Substring((int)start), isXml, ref ch, ref entver);
 
 			// Unknown names, references in 128 to 159, and values of 256 or more without a closing
 			// ';' are not decoded.

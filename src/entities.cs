@@ -8,7 +8,7 @@ namespace HTMLProcessorNET
 	/// <summary>
 	/// Looks up character entities and numeric character references.
 	/// </summary>
-	public static class entities_class
+	public static class entities
 	{
 		/// <summary>
 		/// text is a reference without its ';', such as "&amp;amp", "&amp;#65" or "&amp;#x41".
