@@ -181,9 +181,7 @@ namespace HTMLProcessorNET
 		{
 			if (c == intVERS_UNKNOWN)
 				return;
-			string ch = char.ConvertFromUtf32((int)c);
-			lexer.lexbuf = lexer.lexbuf.Substring(0, (int)lexer.lexsize) + ch;
-			lexer.lexsize += (uint)ch.Length;
+			AddStringToLexer(lexer, char.ConvertFromUtf32((int)c));
 		}
 
 		/// <summary>
